@@ -17,7 +17,7 @@ namespace PELDEBEX.Client.Language.Tests {
             writeResources("WithEnglish", "StringResources.resources", "LanguageCode", "zh-TW", "LanguageName", "繁體中文",
                            "Hello", "你好", "Welcome", "歡迎，{0}！", "Lines", "a\\r\\nb\\nc");
             writeResources("WithEnglish", "StringResources.en.resources", "LanguageCode", "en", "LanguageName", "English",
-                           "Hello", "Hello", "Welcome", "Welcome, {0}!");
+                           "Hello", "Hello", "Welcome", "Welcome,\\n{0}!");
             LanguageService.init("StringResources.Resources", "WithEnglish");
         }
 
@@ -55,11 +55,17 @@ namespace PELDEBEX.Client.Language.Tests {
 
 
         [Fact]
-        public void GetStringFormatFillsArguments()
+        public void GetStringFormatFillsArgumentsInChosenLanguage()
         {
-            //unlike GetString(key), it reads the caller's culture: a client thread sets it first
-            LanguageService.setCluture(Thread.CurrentThread);
-            Assert.Equal("Welcome, Alice!", LanguageService.GetString("Welcome", "Alice"));
+            string _result = null;
+            var _worker = new Thread(() => {
+                //a thread of another culture, not set by the service
+                Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("fr-FR");
+                _result = LanguageService.GetString("Welcome", "Alice");
+            });
+            _worker.Start();
+            _worker.Join();
+            Assert.Equal("Welcome," + Environment.NewLine + "Alice!", _result);
         }
 
 

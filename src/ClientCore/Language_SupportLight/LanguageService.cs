@@ -192,9 +192,11 @@ namespace PELDEBEX.Client.Language {
         public static String GetString(String format, params object[] args)
         {
             if(m_resourceManager == null) return string.Empty; //No resources 
+            setCluture(Thread.CurrentThread);
             String _formatSpec = m_resourceManager.GetString(format);
 
             if(_formatSpec == null) m_logger.DebugFormat("Undefined key found : {0}", format);
+            else _formatSpec = _formatSpec.Replace("\\r\\n", Environment.NewLine).Replace("\\n", Environment.NewLine);
 
             return _formatSpec == null ? string.Empty : String.Format(_formatSpec, args);
         }
